@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Fenvovan.LORRERIX.PostProcessor
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fenvovan.LORRERIX.PostProcessor.Parsing.McsScript
+{
+    /// <summary>
+    /// Empty; the type name differs from the file name.
+    /// </summary>
+    internal class MscScriptParser
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fenvovan.LORRERIX.PostProcessor.Parsing.McsScript
+{
+    /// <summary>
+    /// Hand-written part of the parser that the build generates from McsScript.g4.
+    /// </summary>
+    public partial class McsScriptParser
+    {
+    }
+}

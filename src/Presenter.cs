@@ -144,10 +144,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
                     if (unwantedFiles.Contains(inputFile)) { continue; }
                     ViewModel.LogMessage = $"Started working on file {inputFile}";
                     var finalName = "MI_" + Path.GetFileName(inputFile);
-                    // This removes every backslash, so a nested path such as "a\b" becomes the
-                    // single folder "ab" in the output. Replace also removes the source path
-                    // wherever it appears, not only as a prefix.
-                    var subDir = Path.GetDirectoryName(inputFile)!.Replace(path, "").Replace("\\", "");
+                    var subDir = Path.GetDirectoryName(inputFile.Substring(path.Length).TrimStart('\\', '/'))!;
                     var outFile = Path.Combine(outPath, subDir, finalName);
                     Directory.CreateDirectory(Path.GetDirectoryName(outFile)!);
                     ViewModel.LogMessage = $"Destination: {outFile}";

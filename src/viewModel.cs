@@ -101,8 +101,12 @@ namespace Fenvovan.LORRERIX.PostProcessor
 
         public string LogMessage
         {
-            // Values assigned here are discarded and never reach the log.
-            set { }
+            set
+            {
+                // The prefix must match the one the view tests to pick the black colour.
+                Log = "[INFO]: " + value;
+                FlushLog();
+            }
         }
 
         public string LogWarning

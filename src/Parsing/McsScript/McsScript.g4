@@ -53,7 +53,7 @@ initializer
     ;
 
 parens
-    : '(' (parens | ~('(' | ')'))* ')'
+    : '(' args ')'
     ;
 
 brackets

@@ -16,17 +16,26 @@ namespace Fenvovan.LORRERIX.PostProcessor
         {
             // GetHbitmap returns a GDI handle that the garbage collector never frees, so it must
             // be released with DeleteObject once WPF has copied the pixels.
-            IntPtr bitmap = icon.ToBitmap().GetHbitmap();
-            ImageSource imageSource = Imaging.CreateBitmapSourceFromHBitmap(
-            bitmap,
-            IntPtr.Zero,
-            Int32Rect.Empty,
-            BitmapSizeOptions.FromEmptyOptions());
-            if (!DeleteObject(bitmap))
+            var iconBitmap = icon.ToBitmap();
+            IntPtr bitmap = iconBitmap.GetHbitmap();
+            iconBitmap.Dispose();
+            ImageSource imageSource;
+            try
             {
-                // Win32Exception reads the error code that SetLastError captured from
-                // DeleteObject.
-                throw new System.ComponentModel.Win32Exception();
+                imageSource = Imaging.CreateBitmapSourceFromHBitmap(
+                bitmap,
+                IntPtr.Zero,
+                Int32Rect.Empty,
+                BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                if (!DeleteObject(bitmap))
+                {
+                    // Win32Exception reads the error code that SetLastError captured from
+                    // DeleteObject.
+                    throw new System.ComponentModel.Win32Exception();
+                }
             }
             return imageSource;
         }

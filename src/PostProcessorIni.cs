@@ -81,10 +81,10 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 throw new Exception("[PLAN_CONFIG] section does not exist");
             }
 
-            if (formatRemnantIndex == -1)
+            if (formatRemnantIndex == -1 || iDLogOnIndex == -1)
             {
-                // Without a remnant-cut comment, the new lines go directly under the header and no
-                // old line is dropped.
+                // Without a remnant-cut comment or a SET_DLOG_ON line before it, the new lines go
+                // directly under the header and no old line is dropped.
                 fileLines.InsertRange(iPlanConfigIndex, LinesToAdd);
                 File.WriteAllLines(OutFile, fileLines);
                 return;

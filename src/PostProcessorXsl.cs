@@ -99,10 +99,9 @@ namespace Fenvovan.LORRERIX.PostProcessor
             {
                 if (RegexComment.IsMatch(line))
                 {
-                    // A line can pass RegexComment and still fail this pattern. Because an
-                    // unmatched Match has Groups.Count equal to the pattern's group count of 3,
-                    // the check below is always true, and a failed match reaches int.Parse with an
-                    // empty string and throws.
+                    // A line can pass RegexComment and still fail this pattern. An unmatched Match
+                    // holds only the whole-match group, so Groups.Count is 1 and the search goes on
+                    // to the numbered line before it.
                     var match = Regex.Match(line, $@"(\d+)\.\s*(Version\s+\d{{4}}\.\d{{2}})");
                     if (match.Groups.Count > 1)
                     {
@@ -323,8 +322,8 @@ namespace Fenvovan.LORRERIX.PostProcessor
             if (templateProduction != null)
             {
                 // Calling of this metadata template - Option 1 - instert for custom database 
-                var callTemplateMetaDataTemplate = templateProduction.SelectSingleNode("//xsl:call-template[@name='TemplateMetaInformation']", nsmgr);
-                var ifXslTest = templateProduction.SelectSingleNode("//xsl:if[@test='Database']", nsmgr);
+                var callTemplateMetaDataTemplate = templateProduction.SelectSingleNode(".//xsl:call-template[@name='TemplateMetaInformation']", nsmgr);
+                var ifXslTest = templateProduction.SelectSingleNode(".//xsl:if[@test='Database']", nsmgr);
 
                 if (ifXslTest != null)
                 {
@@ -344,7 +343,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 else
                 {
                     //Calling of this metadata template - Option 2 -  alternative insert position
-                    var allXslTexts = templateProduction.SelectNodes("//xsl:text", nsmgr);
+                    var allXslTexts = templateProduction.SelectNodes(".//xsl:text", nsmgr);
                     // This is the fallback anchor: the first xsl:text whose text starts with
                     // "(MIRROR NO)".
                     var ifXslTestAlternativeNode = allXslTexts?.OfType<XmlNode>().FirstOrDefault(x => RegexPart5.IsMatch(x.InnerText));

@@ -136,12 +136,13 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 }
 
                 // Only the copies at the root of the source folder are skipped; files with the
-                // same name in subfolders are still converted.
+                // same name in subfolders are still converted. "MI_" files are outputs of an
+                // earlier run and are skipped everywhere.
                 var unwantedFiles = filesToIgnore.Select(x => new FileInfo(Path.Combine(path, x)).FullName).ToList();
                 
                 foreach (var inputFile in allInputFiles)
                 {
-                    if (unwantedFiles.Contains(inputFile)) { continue; }
+                    if (unwantedFiles.Contains(inputFile) || Path.GetFileName(inputFile).StartsWith("MI_", StringComparison.Ordinal)) { continue; }
                     ViewModel.LogMessage = $"Started working on file {inputFile}";
                     var finalName = "MI_" + Path.GetFileName(inputFile);
                     var subDir = Path.GetDirectoryName(inputFile.Substring(path.Length).TrimStart('\\', '/'))!;
@@ -200,9 +201,8 @@ namespace Fenvovan.LORRERIX.PostProcessor
 
                         postProcessorIni = new PostProcessorIni(inputFile, outFile);
                         // The DLL is copied before the transform runs, so if the transform fails
-                        // the copied DLL is left in the output anyway. Replace acts on every
-                        // ".ini" in the path, including folder names.
-                        File.Copy(dllToProcess, outFile.Replace(".ini", ".dll"), true);
+                        // the copied DLL is left in the output anyway.
+                        File.Copy(dllToProcess, Path.ChangeExtension(outFile, ".dll"), true);
                         try
                         {
                             postProcessorIni.Transform();

@@ -46,6 +46,14 @@ namespace Fenvovan.LORRERIX.PostProcessor.Tests
         }
 
         [Fact]
+        public void Transform_WithRemnantCutCommentButNoSetDLogOn_KeepsEveryLine()
+        {
+            var output = Convert("[GENERAL]", "[PLAN_CONFIG]", "SET_FEED=100", "; format for remnant cut", "REMNANT_FORMAT=1");
+
+            Assert.Equal(new[] { "[GENERAL]", "[PLAN_CONFIG]", NewLines[0], NewLines[1], NewLines[2], "SET_FEED=100", "; format for remnant cut", "REMNANT_FORMAT=1" }, output);
+        }
+
+        [Fact]
         public void Transform_WithoutPlanConfig_Throws()
         {
             var ex = Assert.Throws<Exception>(() => Convert("[GENERAL]", "SET_DLOG_ON=0"));

@@ -91,7 +91,7 @@ namespace Fenvovan.LORRERIX.PostProcessor.Tests
             doc.LoadXml(twice);
 
             Assert.Contains("\n  4. Version 2020.03, ", twice);
-            var database = Single(doc, "//xsl:if[@test='Database']");
+            var database = Single(doc, "//xsl:template[@name='TemplateCodeProduction']/xsl:if[@test='Database']");
             Assert.Equal("TemplateMetaInformation", NextElement(database).GetAttribute("name"));
             Single(doc, "//xsl:call-template[@name='TemplateMetaInformation']");
             Single(doc, "//xsl:template[@name='TemplateMetaInformation']");

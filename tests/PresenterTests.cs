@@ -64,8 +64,8 @@ namespace Fenvovan.LORRERIX.PostProcessor.Tests
             Source("Sample.xsl.xml", "<Sample/>");
             Source("Machine.ini", "[PLAN_CONFIG]\nSET_DLOG_ON=0\n");
             File.Copy(testDll, Path.Combine(_dir, "in", "Machine.dll"));
-            Source(Path.Combine("sub", "Nested.xsl"), PostProcessorXslTests.Sample);
-            Source(Path.Combine("sub", "Nested.xsl.xml"), "<Nested/>");
+            Source(Path.Combine("sub", "deep", "Nested.xsl"), PostProcessorXslTests.Sample);
+            Source(Path.Combine("sub", "deep", "Nested.xsl.xml"), "<Nested/>");
             var outDir = Path.Combine(_dir, "out");
 
             var log = Run(Path.Combine(_dir, "in"), outDir);
@@ -76,8 +76,8 @@ namespace Fenvovan.LORRERIX.PostProcessor.Tests
             Assert.Equal("<Sample/>", File.ReadAllText(Path.Combine(outDir, "MI_Sample.xsl.xml")));
             Assert.Contains("SET_METADATA_HEADER=1", File.ReadAllText(Path.Combine(outDir, "MI_Machine.ini")));
             Assert.Equal(File.ReadAllBytes(testDll), File.ReadAllBytes(Path.Combine(outDir, "MI_Machine.dll")));
-            Assert.Contains("TemplateMetaInformation", File.ReadAllText(Path.Combine(outDir, "sub", "MI_Nested.xsl")));
-            Assert.Equal("<Nested/>", File.ReadAllText(Path.Combine(outDir, "sub", "MI_Nested.xsl.xml")));
+            Assert.Contains("TemplateMetaInformation", File.ReadAllText(Path.Combine(outDir, "sub", "deep", "MI_Nested.xsl")));
+            Assert.Equal("<Nested/>", File.ReadAllText(Path.Combine(outDir, "sub", "deep", "MI_Nested.xsl.xml")));
             Assert.Equal(4, Directory.GetFiles(outDir, "MI_*", SearchOption.TopDirectoryOnly).Length);
 
             Assert.Empty(Lines(log, "[ERROR]:"));
@@ -117,6 +117,8 @@ namespace Fenvovan.LORRERIX.PostProcessor.Tests
             var noXml = Source("NoXml.xsl", PostProcessorXslTests.Sample);
             Source("Good.xsl", PostProcessorXslTests.Sample);
             Source("Good.xsl.xml");
+            Source("MI_Earlier.xsl", PostProcessorXslTests.Sample);
+            Source("MI_Earlier.xsl.xml");
 
             var log = Run(Path.Combine(_dir, "in"), "");
 
@@ -131,6 +133,7 @@ namespace Fenvovan.LORRERIX.PostProcessor.Tests
             Assert.Contains(Lines(log, "[WARNING]:"), x => x.Contains("Old.dll too low"));
             Assert.True(File.Exists(Path.Combine(_dir, "in", "MI_Good.xsl")));
             Assert.False(File.Exists(Path.Combine(_dir, "in", "MI_Old.ini")));
+            Assert.False(File.Exists(Path.Combine(_dir, "in", "MI_MI_Earlier.xsl")));
         }
     }
 }

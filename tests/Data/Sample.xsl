@@ -35,6 +35,11 @@
     </xsl:element>
   </xsl:template>
 
+  <xsl:template name="TemplateToolChange">
+    <xsl:if test="Database"/>
+    <xsl:text>(MIRROR NO)&#10;</xsl:text>
+  </xsl:template>
+
   <xsl:template name="TemplateCodeProduction">
     <xsl:text>(MIRROR NO)&#10;</xsl:text>
     <xsl:value-of select="MCS-Scripts:Tool(string(/Root/Info/@Tool))"/>

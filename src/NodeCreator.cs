@@ -14,12 +14,12 @@ namespace Fenvovan.LORRERIX.PostProcessor
         private const string NL_ORIG = "&#10;";
         private const string NL_REPLACE = "\u200B";
 
-        internal static XmlNode CreateNodeFromText_Generic(this XmlNode _root, string text)
+        internal static XmlNode CreateNodeFromText_Generic(this XmlNode root, string text)
         {
             var list = new List<XmlAttribute>();
             // A shallow clone keeps root's name and attributes but no children, so the text is
             // parsed as content of an empty copy.
-            var frag = _root.CloneNode(false);
+            var frag = root.CloneNode(false);
             frag.InnerXml = text.Replace(NL_ORIG, NL_REPLACE);
             if (frag.Attributes != null)
             {

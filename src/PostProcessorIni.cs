@@ -90,20 +90,20 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 return;
             }
 
-            var list1 = new List<string>();
+            var outputLines = new List<string>();
             // Lines between the last SET_DLOG_ON line and the remnant-cut comment are not kept.
-            list1.AddRange(text.Take(iDLogOnIndex + 1));
-            list1.AddRange(LinesToAdd);
+            outputLines.AddRange(text.Take(iDLogOnIndex + 1));
+            outputLines.AddRange(LinesToAdd);
 
-            var list2 = text.Skip(formatRemnantIndex).Select(x => x.Trim()).ToList();
-            var list3 = new List<string>();
+            var remnantLines = text.Skip(formatRemnantIndex).Select(x => x.Trim()).ToList();
+            var keptRemnantLines = new List<string>();
 
             int ic = 0;
-            foreach (var line in list2)
+            foreach (var line in remnantLines)
             {
                 if (line.StartsWith(";"))
                 {
-                    list3.Add(line);
+                    keptRemnantLines.Add(line);
                     ic++;
                     continue;
                 }
@@ -112,35 +112,33 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 // directly above it are marked for deletion as well.
                 if(KeysAdded.Any(x => x.Equals(key, StringComparison.InvariantCultureIgnoreCase)))
                 {
-                    var i2 = ic - 1;
-                    // ic equals list3.Count, so the walk starts at the last kept line. It stops at
-                    // a blank line, and it stops before index 0, which is the remnant-cut comment
-                    // itself.
-                    for (int j = i2; j > 0; j--)
+                    // ic equals keptRemnantLines.Count, so the walk starts at the last kept line.
+                    // It stops at a blank line, and it stops before index 0, which is the
+                    // remnant-cut comment itself.
+                    for (int j = ic - 1; j > 0; j--)
                     {
-                        var s = list3[j];
+                        var s = keptRemnantLines[j];
                         if (!s.StartsWith(";"))
                         {
                             break;
                         }
-                        list3[j] = DELETE_MARKER;
+                        keptRemnantLines[j] = DELETE_MARKER;
                     }
 
                     continue;
                 }
 
-                list3.Add(line);
+                keptRemnantLines.Add(line);
 
                 ic++;
             }
 
-            list3 = list3.Where(x => !x.Equals(DELETE_MARKER, StringComparison.Ordinal)).ToList();
-            list3 = this.RemoveSequentialEmptyLines(list3);
+            keptRemnantLines = keptRemnantLines.Where(x => !x.Equals(DELETE_MARKER, StringComparison.Ordinal)).ToList();
+            keptRemnantLines = RemoveSequentialEmptyLines(keptRemnantLines);
 
-            list1.AddRange(list3);
+            outputLines.AddRange(keptRemnantLines);
 
-            File.WriteAllLines(OutFile, list1);
-            return;
+            File.WriteAllLines(OutFile, outputLines);
         }
 
         private List<string> RemoveSequentialEmptyLines(List<string> list)

@@ -40,24 +40,24 @@ namespace Fenvovan.LORRERIX.PostProcessor
 
         private void ExportLog()
         {
-            var sfd = new Microsoft.Win32.SaveFileDialog
+            var saveFileDialog = new Microsoft.Win32.SaveFileDialog
             {
                 Filter = "txt files (*.txt)|*.txt|All files (*.*)|*.*",
             };
-            var result = sfd.ShowDialog();
+            var result = saveFileDialog.ShowDialog();
             if (result == true)
             {
-                File.WriteAllText(sfd.FileName, ViewModel.StringBuilder.ToString());
+                File.WriteAllText(saveFileDialog.FileName, ViewModel.StringBuilder.ToString());
             }
         }
 
         private void LocateFileCommand()
         {
-            var fileBrowserDialog = new FolderBrowserDialog();
-            fileBrowserDialog.Description = "Select Source Folder...";
-            if (fileBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            var folderBrowserDialog = new FolderBrowserDialog();
+            folderBrowserDialog.Description = "Select Source Folder...";
+            if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
             {
-                ViewModel.Path = fileBrowserDialog.SelectedPath;
+                ViewModel.Path = folderBrowserDialog.SelectedPath;
             }
         }
         private void OutPathCommand()
@@ -65,7 +65,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
             var outPathDialog = new FolderBrowserDialog();
             outPathDialog.Description = "Select Destination Folder...";
             var result = outPathDialog.ShowDialog();
-            if (result == System.Windows.Forms.DialogResult.OK)
+            if (result == DialogResult.OK)
             {
                 ViewModel.OutPath = outPathDialog.SelectedPath;
             }
@@ -127,7 +127,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 }
 
                 var allInputFiles = Directory.GetFiles(path, "*.xsl", SearchOption.AllDirectories).ToList();
-                allInputFiles.AddRange(Directory.GetFiles(path, "*.ini", SearchOption.AllDirectories).ToList());
+                allInputFiles.AddRange(Directory.GetFiles(path, "*.ini", SearchOption.AllDirectories));
                 if (allInputFiles.Count == 0)
                 {
                     ViewModel.LogWarning = $"No .xsl/.ini files have been found in the source folder";
@@ -167,24 +167,24 @@ namespace Fenvovan.LORRERIX.PostProcessor
                         }
 
                         // Check version of PP
-                        var iv = System.Diagnostics.FileVersionInfo.GetVersionInfo(dllToProcess);
-                        if (iv.ProductVersion == null)
+                        var versionInfo = FileVersionInfo.GetVersionInfo(dllToProcess);
+                        if (versionInfo.ProductVersion == null)
                         {
                             ViewModel.LogError = $@"Cannot determine DLL {dllToProcess} file version info";
                             continue;
                         }
-                        var iiyVersions = iv.ProductVersion.Split(new[] { '.' });
-                        if (iiyVersions.Length < 3)
+                        var versionParts = versionInfo.ProductVersion.Split(new[] { '.' });
+                        if (versionParts.Length < 3)
                         {
-                            ViewModel.LogError = $@"Product version info for {dllToProcess} is in unexpected format {iv.ProductVersion} (expected x.x.x)";
+                            ViewModel.LogError = $@"Product version info for {dllToProcess} is in unexpected format {versionInfo.ProductVersion} (expected x.x.x)";
                             continue;
                         }
 
                         var theMinorVersion = 0;
                         var theBuildVersion = 0;
-                        if (!int.TryParse(iiyVersions[0], out var dse) ||
-                            !int.TryParse(iiyVersions[1], out theMinorVersion) || 
-                            !int.TryParse(iiyVersions[2], out theBuildVersion))
+                        if (!int.TryParse(versionParts[0], out var theMajorVersion) ||
+                            !int.TryParse(versionParts[1], out theMinorVersion) || 
+                            !int.TryParse(versionParts[2], out theBuildVersion))
                         {
                             ViewModel.LogError = $@"Product version info for {dllToProcess} has unexpected value. Expected format is three integers separated by a dot (e.g. 20.2.155)";
                             continue;
@@ -192,7 +192,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
 
                         // Versions below 20.2.155 are skipped; the check is not strict, so
                         // 20.2.155 itself is accepted.
-                        if (new Version(dse, theMinorVersion, theBuildVersion) < new Version(20, 2, 155))
+                        if (new Version(theMajorVersion, theMinorVersion, theBuildVersion) < new Version(20, 2, 155))
                         {
                             ViewModel.LogWarning = $"Product version info for {dllToProcess} too low, must be > 20.2.155";
                             continue;
@@ -209,14 +209,14 @@ namespace Fenvovan.LORRERIX.PostProcessor
                         }
                         catch (Exception ex)
                         {
-                            this.ViewModel.LogError = $"Error processing file {inputFile}";
-                            this.ViewModel.LogError = ex.Message;
+                            ViewModel.LogError = $"Error processing file {inputFile}";
+                            ViewModel.LogError = ex.Message;
                             continue;
                         }
                     }
                     else if (Path.GetExtension(inputFile).Equals(".xsl", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        var ppxml = new PostProcessorXsl(inputFile, outFile);
+                        var postProcessorXsl = new PostProcessorXsl(inputFile, outFile);
                         try
                         {
                             //Check if the corresponding Part.xml is available
@@ -224,7 +224,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
                             {
                                 throw new Exception("Xml part of xml/xsl pair does not exist");
                             }
-                            ppxml.Transform();
+                            postProcessorXsl.Transform();
                             File.Copy(inputFile + ".xml", outFile + ".xml", true);
                         }
                         catch (Exception ex)

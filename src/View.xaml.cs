@@ -28,15 +28,15 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 presenter.ViewModel.StringBuilder.AppendLine(presenter.ViewModel.Log);
                 // The trailing carriage return keeps each log entry on its own line in the rich
                 // text box.
-                var contentBack = presenter.ViewModel.Log + "\r";
+                var logEntry = presenter.ViewModel.Log + "\r";
                 // Colour is chosen by prefix: INFO black, WARNING dark orange, anything else red,
                 // including entries with no known prefix.
-                if (contentBack.StartsWith("[INFO]:"))
-                    AppendText(richTextBox, contentBack, "Black");
-                else if (contentBack.StartsWith("[WARNING]:"))
-                    AppendText(richTextBox, contentBack, "DarkOrange");
+                if (logEntry.StartsWith("[INFO]:"))
+                    AppendText(richTextBox, logEntry, "Black");
+                else if (logEntry.StartsWith("[WARNING]:"))
+                    AppendText(richTextBox, logEntry, "DarkOrange");
                 else
-                    AppendText(richTextBox, contentBack, "Red");
+                    AppendText(richTextBox, logEntry, "Red");
             };
         }
 
@@ -47,14 +47,14 @@ namespace Fenvovan.LORRERIX.PostProcessor
         /// </summary>
         public void AppendText(RichTextBox box, string text, string color) => Dispatcher.Invoke(() =>
         {
-            var bc = new BrushConverter();
-            var tr = new TextRange(box.Document.ContentEnd, box.Document.ContentEnd) {Text = text};
+            var brushConverter = new BrushConverter();
+            var textRange = new TextRange(box.Document.ContentEnd, box.Document.ContentEnd) {Text = text};
             try
             {
                 // A colour name the converter cannot parse throws FormatException, which is
                 // swallowed, so the text stays with its default colour and the box does not
                 // scroll.
-                tr.ApplyPropertyValue(TextElement.ForegroundProperty,bc.ConvertFromString(color));
+                textRange.ApplyPropertyValue(TextElement.ForegroundProperty,brushConverter.ConvertFromString(color));
                 box.ScrollToEnd();
             }
             catch (FormatException)

@@ -11,7 +11,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
     public class ViewModel : INotifyPropertyChanged
     {
         private string _path = "";
-        private string _out_path = "";
+        private string _outPath = "";
         private ICommand _runTransformCommand;
         private ICommand _locateFileCommand;
         private bool _isStartEnabled = true;
@@ -33,10 +33,10 @@ namespace Fenvovan.LORRERIX.PostProcessor
 
         public string OutPath
         {
-            get => _out_path;
+            get => _outPath;
             set
             {
-                _out_path = value;
+                _outPath = value;
                 OnPropertyChanged("OutPath");
             }
         }

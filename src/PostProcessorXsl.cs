@@ -6,6 +6,8 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Antlr4.Runtime;
+using Fenvovan.LORRERIX.PostProcessor.Parsing.McsScript;
 
 namespace Fenvovan.LORRERIX.PostProcessor
 {
@@ -134,8 +136,8 @@ namespace Fenvovan.LORRERIX.PostProcessor
         {
             // The XmlTextWriter writes UTF-8 with a BOM, and the wrapping writer closes it when it
             // is disposed.
-            using (var znWriter = new XmlTextWriter(OutFile, Encoding.UTF8))
-            using (var xmlWriter = XmlWriter.Create(znWriter, new XmlWriterSettings { CloseOutput = true }))
+            using (var textWriter = new XmlTextWriter(OutFile, Encoding.UTF8))
+            using (var xmlWriter = XmlWriter.Create(textWriter, new XmlWriterSettings { CloseOutput = true }))
             {
 
                 _xmlDocument.Save(xmlWriter);
@@ -185,7 +187,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
         }
         
         /// <summary>
-        /// ( MCS-Scrips)
+        /// Adds the new functions to the MCS-Scripts C# script.
         /// </summary>
         private void Part2_AddFunctions(
             XmlDocument doc,
@@ -193,7 +195,6 @@ namespace Fenvovan.LORRERIX.PostProcessor
             XmlNamespaceManager nsmgr)
         {
 
-            //7 Part 2 - Create functions to new MCS Scripts 
             var nodeMcsScripts = root.SelectSingleNode("//msxsl:script[@implements-prefix='MCS-Scripts' and @language='C#']", nsmgr);
             if (nodeMcsScripts == null)
             {
@@ -234,14 +235,13 @@ namespace Fenvovan.LORRERIX.PostProcessor
         }
 
         /// <summary>
-        /// Part 3 - Adds configuration
+        /// Adds configuration
         /// </summary>
         private void Part3_AddConfiguration(
             XmlDocument doc,
             XmlElement root,
             XmlNamespaceManager nsmgr)
         {
-            //8 Part 3 - Add configuration
             var xslRootConfiguration = root.SelectSingleNode("//xsl:template[@match='Root-Configuration']", nsmgr);
             if (xslRootConfiguration == null)
             {
@@ -264,7 +264,6 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 throw new Exception("Node <xsl:element name=\"Parameters\" namespace=\"urn:MCS-IEParameters\">  does not contain child <xsl:element name=\"CategoryNcSpecificatons\" namespace=\"urn:MCS-IEParameters\">");
             }
 
-            //8.5
             var xslElParam0X0019 = root.SelectSingleNode("//xsl:element[@name='Param0x0019']", nsmgr);
             // This search covers the whole document, not just Root-Configuration, and a missing
             // element is allowed.
@@ -277,7 +276,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
         }
 
         /// <summary>
-        /// Part 4 - Create a template name="TemplateMetaInformation"
+        /// Creates a template name="TemplateMetaInformation"
         /// </summary>
         private void Part4_CreateMetaDataTemplate(
             XmlDocument doc,
@@ -302,14 +301,14 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 // For newer post processors the template is added after the last top-level
                 // xsl:template. If there are none, Count is 0 and indexing throws rather than the
                 // message above being shown.
-                var notificationXslTemplare = allXslTemplates[allXslTemplates.Count - 1];
+                var lastXslTemplate = allXslTemplates[allXslTemplates.Count - 1];
 
                 var wxml = doc.CreateWhitespace("\n\n  ");
-                root.InsertAfter(wxml, notificationXslTemplare);
+                root.InsertAfter(wxml, lastXslTemplate);
 
                 // Generate new xsl code for meta information
-                var resultNotaNotification = NodeCreator.CreateNodeFromText_Part4(_root, Properties.Resources.MetaData_Template_Part4);
-                root.InsertAfter(resultNotaNotification, wxml);
+                var metaDataTemplate = NodeCreator.CreateNodeFromText_Part4(_root, Properties.Resources.MetaData_Template_Part4);
+                root.InsertAfter(metaDataTemplate, wxml);
             }
         }
 
@@ -331,13 +330,13 @@ namespace Fenvovan.LORRERIX.PostProcessor
                     // up with duplicate calls.
                     if (callTemplateMetaDataTemplate != null) { callTemplateMetaDataTemplate.ParentNode?.RemoveChild(callTemplateMetaDataTemplate); }
 
-                    var ifXslTestNewWx = ifXslTest.ParentNode!.InsertAfter(doc.CreateWhitespace("\r\n    "), ifXslTest);
+                    var wxml = ifXslTest.ParentNode!.InsertAfter(doc.CreateWhitespace("\r\n    "), ifXslTest);
                     //Template Call
-                    var ifXslTest2Elem = ifXslTest.ParentNode.InsertAfter(
+                    var newNode = ifXslTest.ParentNode.InsertAfter(
                         NodeCreator.CreateNodeFromText_Part5(root, " <xsl:call-template name=\"TemplateMetaInformation\" />"), 
-                        ifXslTestNewWx);
+                        wxml);
 
-                    ifXslTest.ParentNode.InsertAfter(doc.CreateWhitespace("\r\n"), ifXslTest2Elem);
+                    ifXslTest.ParentNode.InsertAfter(doc.CreateWhitespace("\r\n"), newNode);
                     return;
                 }
                 else
@@ -346,16 +345,16 @@ namespace Fenvovan.LORRERIX.PostProcessor
                     var allXslTexts = templateProduction.SelectNodes(".//xsl:text", nsmgr);
                     // This is the fallback anchor: the first xsl:text whose text starts with
                     // "(MIRROR NO)".
-                    var ifXslTestAlternativeNode = allXslTexts?.OfType<XmlNode>().FirstOrDefault(x => RegexPart5.IsMatch(x.InnerText));
-                    if (ifXslTestAlternativeNode != null)
+                    var mirrorTextNode = allXslTexts?.OfType<XmlNode>().FirstOrDefault(x => RegexPart5.IsMatch(x.InnerText));
+                    if (mirrorTextNode != null)
                     {
                         if (callTemplateMetaDataTemplate != null) { callTemplateMetaDataTemplate.ParentNode?.RemoveChild(callTemplateMetaDataTemplate); }
 
-                        var wxml = ifXslTestAlternativeNode.ParentNode!.InsertAfter(doc.CreateWhitespace("\r\n  "), ifXslTestAlternativeNode);
-                        var newNode = ifXslTestAlternativeNode.ParentNode!.InsertAfter(
+                        var wxml = mirrorTextNode.ParentNode!.InsertAfter(doc.CreateWhitespace("\r\n  "), mirrorTextNode);
+                        var newNode = mirrorTextNode.ParentNode!.InsertAfter(
                             NodeCreator.CreateNodeFromText_Part5(root, " <xsl:call-template name=\"TemplateMetaInformation\" />"), wxml);
 
-                        ifXslTestAlternativeNode.ParentNode.InsertAfter(doc.CreateWhitespace("\r\n  "), newNode);
+                        mirrorTextNode.ParentNode.InsertAfter(doc.CreateWhitespace("\r\n  "), newNode);
                         return;
                     }
                 }
@@ -368,7 +367,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
 
 
         /// <summary>
-        /// 6. NC footer
+        /// Adds the NC footer
         /// </summary>
         private void Part6_AddCodeForNCFooter(
             XmlDocument doc,
@@ -384,36 +383,36 @@ namespace Fenvovan.LORRERIX.PostProcessor
             }
 
             //New post processors
-            XmlNode xslTemplateNaNote = null;
+            XmlNode param0X0012Node = null;
             // If several children contain "0x0012", the last one wins, and the footer is inserted
             // before it.
             foreach (var x in xslTemplateCodeProduction.ChildNodes)
             {
                 if (x is XmlNode node && node.InnerXml.Contains("0x0012"))
                 {
-                    xslTemplateNaNote = node;
+                    param0X0012Node = node;
                 }
             }
             
-            if (xslTemplateNaNote != null)
+            if (param0X0012Node != null)
             {
                 // The whitespace node goes in first and serves as the anchor, so the footer ends
                 // up in front of the blank line.
-                var xmlWhitespace = xslTemplateCodeProduction.InsertBefore(_xmlDocument.CreateWhitespace("\n\n"), xslTemplateNaNote);
+                var xmlWhitespace = xslTemplateCodeProduction.InsertBefore(_xmlDocument.CreateWhitespace("\n\n"), param0X0012Node);
 
-                var removed = root.SelectSingleNode("//xsl:if[@test=\"/Root/Parameter[@ID='0x0019']/@value and /Root/Parameter[@ID='0x0019']/@value='2'\"]", nsmgr);
-                if (removed != null)
+                var xslIfParam0X0019 = root.SelectSingleNode("//xsl:if[@test=\"/Root/Parameter[@ID='0x0019']/@value and /Root/Parameter[@ID='0x0019']/@value='2'\"]", nsmgr);
+                if (xslIfParam0X0019 != null)
                 {
-                    removed.ParentNode?.RemoveChild(removed);
+                    xslIfParam0X0019.ParentNode?.RemoveChild(xslIfParam0X0019);
 
                 }
                 xslTemplateCodeProduction.InsertBefore(
                     NodeCreator.CreateNodeFromText_Part6(_root, Properties.Resources.NC_Footer_Part6),
                     xmlWhitespace);
 
-                if (xslTemplateNaNote != null)
+                if (param0X0012Node != null)
                 {
-                    xslTemplateNaNote.ParentNode?.InsertBefore(doc.CreateWhitespace("    "), xslTemplateNaNote);
+                    param0X0012Node.ParentNode?.InsertBefore(doc.CreateWhitespace("    "), param0X0012Node);
                 }
             }
         }
@@ -423,24 +422,24 @@ namespace Fenvovan.LORRERIX.PostProcessor
             XmlElement root,
             XmlNamespaceManager nsmgr)
         {
-            var notificationXslTemplate = root.SelectSingleNode("//xsl:template[@match='Root/Info']", nsmgr);
+            var xslRootInfoTemplate = root.SelectSingleNode("//xsl:template[@match='Root/Info']", nsmgr);
             var newNode = NodeCreator.CreateNodeFromText_Part7(_root, Properties.Resources.MetaData_Code_Part7);
 
             // When there is no Root/Info template, the new code is placed before the last
             // top-level template.
-            if (notificationXslTemplate == null)
+            if (xslRootInfoTemplate == null)
             {
-                var notificationXslTemplate2 = root.SelectNodes("xsl:template", nsmgr);
-                if(notificationXslTemplate2 == null)
+                var allXslTemplates = root.SelectNodes("xsl:template", nsmgr);
+                if(allXslTemplates == null)
                 {
                     throw new Exception("Cannot locate any <xsl:template> nodes");
                 }
-                var node = notificationXslTemplate2[notificationXslTemplate2.Count - 1];
+                var node = allXslTemplates[allXslTemplates.Count - 1];
                 root.InsertBefore(newNode, node);
             }
             else
             {
-                root.ReplaceChild(newNode, notificationXslTemplate);
+                root.ReplaceChild(newNode, xslRootInfoTemplate);
             }
         }
 
@@ -454,8 +453,7 @@ namespace Fenvovan.LORRERIX.PostProcessor
             if (place == -1)
                 return src;
 
-            string result = src.Remove(place, find.Length).Insert(place, replace);
-            return result;
+            return src.Remove(place, find.Length).Insert(place, replace);
         }
 
 
@@ -512,14 +510,14 @@ namespace Fenvovan.LORRERIX.PostProcessor
         /// <summary>
         /// Antlr parsing
         /// </summary>
-        public static IEnumerable<Parsing.McsScript.CsBlockDefinition> AntlrPostProcessor(string content)
+        public static IEnumerable<CsBlockDefinition> AntlrPostProcessor(string content)
         {
 
-            var le = new global::Fenvovan.LORRERIX.PostProcessor.Parsing.McsScript.McsScriptLexer(new Antlr4.Runtime.AntlrInputStream(content));
-            var spz = new Antlr4.Runtime.CommonTokenStream(le);
-            var pars = new Fenvovan.LORRERIX.PostProcessor.Parsing.McsScript.McsScriptParser(spz);
-            var ast = pars.program(); 
-            var productionVisitor = new global::Fenvovan.LORRERIX.PostProcessor.Parsing.McsScript.McsScriptVisitor();
+            var lexer = new McsScriptLexer(new AntlrInputStream(content));
+            var tokenStream = new CommonTokenStream(lexer);
+            var parser = new McsScriptParser(tokenStream);
+            var ast = parser.program(); 
+            var productionVisitor = new McsScriptVisitor();
             return productionVisitor.Visit(ast);
         }
         

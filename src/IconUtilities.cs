@@ -16,9 +16,11 @@ namespace Fenvovan.LORRERIX.PostProcessor
         {
             // GetHbitmap returns a GDI handle that the garbage collector never frees, so it must
             // be released with DeleteObject once WPF has copied the pixels.
-            var iconBitmap = icon.ToBitmap();
-            IntPtr bitmap = iconBitmap.GetHbitmap();
-            iconBitmap.Dispose();
+            IntPtr bitmap;
+            using (var iconBitmap = icon.ToBitmap())
+            {
+                bitmap = iconBitmap.GetHbitmap();
+            }
             ImageSource imageSource;
             try
             {

@@ -142,9 +142,10 @@ namespace Fenvovan.LORRERIX.PostProcessor
                 
                 foreach (var inputFile in allInputFiles)
                 {
-                    if (unwantedFiles.Contains(inputFile) || Path.GetFileName(inputFile).StartsWith("MI_", StringComparison.Ordinal)) { continue; }
+                    var fileName = Path.GetFileName(inputFile);
+                    if (unwantedFiles.Contains(inputFile) || fileName.StartsWith("MI_", StringComparison.Ordinal)) { continue; }
                     ViewModel.LogMessage = $"Started working on file {inputFile}";
-                    var finalName = "MI_" + Path.GetFileName(inputFile);
+                    var finalName = "MI_" + fileName;
                     var subDir = Path.GetDirectoryName(inputFile.Substring(path.Length).TrimStart('\\', '/'))!;
                     var outFile = Path.Combine(outPath, subDir, finalName);
                     Directory.CreateDirectory(Path.GetDirectoryName(outFile)!);
